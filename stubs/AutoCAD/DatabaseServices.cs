@@ -15,7 +15,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public long Value { get; }
     }
 
-    /// Where an id points: AutoCAD's id stub. HandOverTo puts another object in it.
+    // Where an id points: AutoCAD's id stub. HandOverTo puts another object in it.
     internal class Slot
     {
         public Database Database;
@@ -57,7 +57,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Transaction StartOpenCloseTransaction() => new Transaction();
     }
 
-    /// Changes go straight to the drawing: there is no rollback.
+    // Changes go straight to the drawing: there is no rollback.
     public class Transaction : IDisposable
     {
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false, bool forceOpenOnLockedLayer = false)
@@ -220,7 +220,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class DBDictionary : DBObject { }
 
-    /// The object that stores an annotation scale in the drawing.
+    // The object that stores an annotation scale in the drawing.
     internal class ScaleRecord : DBObject
     {
         internal string Name;

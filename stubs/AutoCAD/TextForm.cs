@@ -63,7 +63,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        /// Writes the live objects: the scales, the blocks (model space last, after the blocks that it inserts), the proxy objects.
+        // Writes the live objects: the scales, the blocks (model space last, after the blocks that it inserts), the proxy objects.
         public void SaveAs(TextWriter writer)
         {
             foreach (ScaleRecord scale in Live.OfType<ScaleRecord>())

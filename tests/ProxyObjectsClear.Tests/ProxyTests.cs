@@ -18,7 +18,7 @@ namespace ProxyObjectsClear.Tests
         private static readonly RXClass proxyObjectClass = RXObject.GetClass(typeof(ProxyObject));
         private static readonly RXClass proxyEntityClass = RXObject.GetClass(typeof(ProxyEntity));
 
-        /// Opens the drawing as the active document and runs the action; returns what it wrote and the drawing after it.
+        // Opens the drawing as the active document and runs the action; returns what it wrote and the drawing after it.
         private static (string Output, string Drawing) Run(string drawing, Action<Database> action)
         {
             string path = Path.GetTempFileName();
