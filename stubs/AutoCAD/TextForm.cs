@@ -70,7 +70,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 writer.WriteLine("scale " + scale.Name);
             }
-            BlockTableRecord[] blocks = ((BlockTable)BlockTableId.Object).Records.Select(id => id.Object).Where(o => !o.IsErased).Cast<BlockTableRecord>().ToArray();
+            BlockTableRecord[] blocks = Live.OfType<BlockTableRecord>().ToArray();
             foreach (BlockTableRecord block in blocks.Skip(1).Append(blocks[0]))
             {
                 writer.WriteLine("block " + block.Name);
@@ -85,8 +85,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        private BlockTableRecord Record(string name) =>
-            ((BlockTable)BlockTableId.Object).Records.Select(id => id.Object).OfType<BlockTableRecord>().FirstOrDefault(r => name == r.Name);
+        private BlockTableRecord Record(string name) => Live.OfType<BlockTableRecord>().FirstOrDefault(r => name == r.Name);
 
         private static string Text(DBObject obj) => obj switch
         {
