@@ -177,9 +177,9 @@ namespace obvaRex
             using (DBObjectCollection objs = new DBObjectCollection())
             {
                 // explode
-                using (Transaction tr2 = db.TransactionManager.StartOpenCloseTransaction())
+                using (Transaction tr = db.TransactionManager.StartOpenCloseTransaction())
                 {
-                    ProxyEntity proxyEntity = tr2.GetObject(proxyEntityId, OpenMode.ForWrite, false, true) as ProxyEntity;
+                    ProxyEntity proxyEntity = tr.GetObject(proxyEntityId, OpenMode.ForWrite, false, true) as ProxyEntity;
 
                     if (proxyEntity.GraphicsMetafileType == GraphicsMetafileType.FullGraphics)
                     {
@@ -196,12 +196,12 @@ namespace obvaRex
 
                     if (proxyEntity.GraphicsMetafileType == GraphicsMetafileType.BoundingBox)
                     {
-                        Extents3d extents3fD = proxyEntity.GeometricExtents;
+                        Extents3d extents = proxyEntity.GeometricExtents;
                         var points = new Point3dCollection();
-                        points.Add(extents3fD.MinPoint);
-                        points.Add(new Point3d(extents3fD.MinPoint.X, extents3fD.MaxPoint.Y, extents3fD.MinPoint.Z));
-                        points.Add(new Point3d(extents3fD.MaxPoint.X, extents3fD.MaxPoint.Y, extents3fD.MinPoint.Z));
-                        points.Add(new Point3d(extents3fD.MaxPoint.X, extents3fD.MinPoint.Y, extents3fD.MinPoint.Z));
+                        points.Add(extents.MinPoint);
+                        points.Add(new Point3d(extents.MinPoint.X, extents.MaxPoint.Y, extents.MinPoint.Z));
+                        points.Add(new Point3d(extents.MaxPoint.X, extents.MaxPoint.Y, extents.MinPoint.Z));
+                        points.Add(new Point3d(extents.MaxPoint.X, extents.MinPoint.Y, extents.MinPoint.Z));
                         var polyline3d = new Polyline3d(Poly3dType.SimplePoly, points, true);
                         polyline3d.LayerId = proxyEntity.LayerId;
                         polyline3d.LinetypeId = proxyEntity.LinetypeId;
@@ -209,7 +209,7 @@ namespace obvaRex
                         objs.Add(polyline3d);
                     }
 
-                    BlockTableRecord modelSpace = tr2.GetObject(proxyEntity.BlockId, OpenMode.ForWrite, false) as BlockTableRecord;
+                    BlockTableRecord ownerBlock = tr.GetObject(proxyEntity.BlockId, OpenMode.ForWrite, false) as BlockTableRecord;
 
                     if ((proxyEntity.ProxyFlags & 1) == 1)
                     {
@@ -228,7 +228,7 @@ namespace obvaRex
                         }
                     }
 
-                    //insert into model space
+                    //insert into the owner block
                     if (objs.Count > 0)
                     {
                         foreach (DBObject obj in objs)
@@ -236,22 +236,22 @@ namespace obvaRex
                             if (obj is Entity)
                             {
                                 Entity ent = obj as Entity;
-                                modelSpace.AppendEntity(ent);
-                                tr2.AddNewlyCreatedDBObject(ent, true);
+                                ownerBlock.AppendEntity(ent);
+                                tr.AddNewlyCreatedDBObject(ent, true);
                                 createdObjectsId.Add(ent.ObjectId);
                             }
                         }
                     }
 
-                    ObjectIdCollection ids = modelSpace.GetBlockReferenceIds(true, true);
+                    ObjectIdCollection ids = ownerBlock.GetBlockReferenceIds(true, true);
                     foreach (ObjectId id in ids)
                     {
-                        BlockReference blockRef = tr2.GetObject(id, OpenMode.ForWrite, false) as BlockReference;
+                        BlockReference blockRef = tr.GetObject(id, OpenMode.ForWrite, false) as BlockReference;
                         blockRef.RecordGraphicsModified(true);
                     }
 
 
-                    tr2.Commit();
+                    tr.Commit();
                 }
 
                 return createdObjectsId.ToArray();
