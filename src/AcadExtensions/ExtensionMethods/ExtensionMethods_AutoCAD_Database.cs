@@ -29,8 +29,7 @@ namespace obvaRex
         /// <exception cref="ArgumentException">If all inputs are not correct</exception>
         public static ObjectId[] GetDBObjectIds(this Database db)
         {
-            ObjectId[] objectIds = db.GetDBObjectIds((n) => { return true; });
-            return objectIds;
+            return db.GetDBObjectIds((n) => { return true; });
         }
 
         /// <summary>
@@ -65,9 +64,8 @@ namespace obvaRex
             for (long i = db.BlockTableId.Handle.Value; i < db.Handseed.Value && approx_num_objects > 0; ++i)
             {
                 Handle h = new Handle(i);
-                ObjectId id = ObjectId.Null;
 
-                if (db.TryGetObjectId(h, out id))
+                if (db.TryGetObjectId(h, out ObjectId id))
                 {
                     approx_num_objects--;
                     if (filter(id))
@@ -90,8 +88,7 @@ namespace obvaRex
         /// <exception cref="ArgumentException">If all inputs are not correct</exception>
         public static ObjectId[] GetEntityIds(this Database db)
         {
-            ObjectId[] objectIds = db.GetEntityIds((n) => { return true; });
-            return objectIds;
+            return db.GetEntityIds((n) => { return true; });
         }
         /// <summary>
         /// Retrun all entity ids of the database with a filter condition.
@@ -233,9 +230,8 @@ namespace obvaRex
                     {
                         foreach (DBObject obj in objs)
                         {
-                            if (obj is Entity)
+                            if (obj is Entity ent)
                             {
-                                Entity ent = obj as Entity;
                                 ownerBlock.AppendEntity(ent);
                                 tr.AddNewlyCreatedDBObject(ent, true);
                                 createdObjectsId.Add(ent.ObjectId);
@@ -319,14 +315,12 @@ namespace obvaRex
             }
 
             bool eraseAllowed = true;
-            if (obj is ProxyObject)
+            if (obj is ProxyObject po)
             {
-                ProxyObject po = obj as ProxyObject;
                 eraseAllowed = (po.ProxyFlags & 1) != 0;
             }
-            else if (obj is ProxyEntity)
+            else if (obj is ProxyEntity pe)
             {
-                ProxyEntity pe = obj as ProxyEntity;
                 eraseAllowed = (pe.ProxyFlags & 1) != 0;
             }
 
@@ -338,7 +332,7 @@ namespace obvaRex
             }
             else
             {
-                using (DBObject scrap = (obj is Entity) ? (DBObject)(new Line()) : (DBObject)(new DBDictionary()))
+                using (DBObject scrap = (obj is Entity) ? new Line() : new DBDictionary())
                 {
                     //restore the object back into its origional state
                     obj.HandOverTo(scrap, false, false);
